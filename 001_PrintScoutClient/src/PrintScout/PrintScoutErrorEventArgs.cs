@@ -11,7 +11,6 @@ using System.Web.Services.Protocols;
 using System.Windows.Forms;
 using System.ServiceProcess;
 using OpenPOP.MIME;
-using OpenPOP.POPClient;
 using System.Xml.Serialization;
 using System.Management;
 

@@ -14,6 +14,7 @@ using PrintScoutClient.Html;
 using PrintScoutClient.Messaging;
 using PrintScoutClient.Snmp;
 using PrintScoutUsb;
+using Message = PrintScout.Messaging.Message;
 
 namespace PrintScoutClient
 {

@@ -122,8 +122,7 @@ namespace PrintScoutClient
 
             update = new DatabaseUpdate();
             // An empty version makes this entry run on every Update call, which resets both
-            // counters to 15 each time. Afterwards SchemaVersion is written as this empty string,
-            // until a later entry overwrites it.
+            // counters to 15 each time; it leaves SchemaVersion as it was.
             update.Version = new GuardianVersion("");
             update.Sqls = new string[] { "UPDATE configurations SET parameter_value = '15' WHERE parameter_name = 'FastCommunicationsRemaining'",
                 "UPDATE configurations SET parameter_value = '15' WHERE parameter_name = 'FastCollectsRemaining'"};
@@ -182,9 +181,10 @@ namespace PrintScoutClient
                     {
                         update.Method();
                     }
-                    // Written after each entry rather than once at the end. With the current list
+                    // Written after each versioned entry rather than once at the end. With the current list
                     // the last entry, 14.7.4, is the value left behind when everything is applied.
-                    configurations.SetParameterValue("SchemaVersion", update.Version.ToString());
+                    if (update.Version.ToString() != "")
+                        configurations.SetParameterValue("SchemaVersion", update.Version.ToString());
                     // The count includes the empty-version entry, so the result is at least 1 on
                     // every call.
                     result += 1;

@@ -1,5 +1,4 @@
 using System;
-using PrintScout.Xml;
 
 namespace PrintScout.Messaging
 {

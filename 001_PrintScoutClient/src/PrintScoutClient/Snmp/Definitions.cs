@@ -51,5 +51,9 @@ namespace PrintScoutClient.Snmp
 		/// Generic SNMP error
 		/// </summary>
 		GenericError,
+		/// <summary>
+		/// Same as Success (the name the detection code uses)
+		/// </summary>
+		Ok = Success,
 	}
 }

@@ -15,8 +15,25 @@ namespace PrintScoutClient.Snmp
         public string Address { get; set; }
         public TimeSpan Timeout { get; set; }
         public bool ConvertOctetToHex { get; set; }
+        /// <summary>
+        /// Resends after an unanswered first request (0: a single send).
+        /// </summary>
+        public byte RetryCount { get; set; }
+        public string Comunity { get; set; } = "public";
+        public int Port
+        {
+            get { return SnmpPort; }
+            set { SnmpPort = value; }
+        }
 
         public abstract SnmpQuery Do(string objectId);
+
+        /// <summary>
+        /// Nothing stays open between gets here; WinAPISnmpVerifier closes its WinSNMP session.
+        /// </summary>
+        public virtual void Dispose()
+        {
+        }
 
         public static SnmpVerifier Create()
         {

@@ -30,6 +30,10 @@ namespace PrintScoutClient.Snmp
         private ushort asyncWParam;
         private ushort asyncLParam;
         private System.Threading.ManualResetEvent callbackWait;
+        /// <summary>
+        /// Reply decoded by SnmpAPISync, returned by Do.
+        /// </summary>
+        private SnmpQuery LastQuery;
 
         #region Enumerations
         /// <summary>

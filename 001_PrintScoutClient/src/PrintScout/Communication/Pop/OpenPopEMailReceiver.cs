@@ -101,8 +101,8 @@ namespace PrintScout.Communication.Pop
                         // Only the first To recipient is kept.
                         string to = message.Headers.To[0].Address;
                         string subject = message.Headers.Subject;
-                        byte[] data = message.MessageBody.ToArray();
-                        byte[] raw = message.RawMessage;
+                        string[] data = message.MessageBody.ToArray();
+                        string raw = message.RawMessage;
 
                         ReceivedEMail receivedEMail = new ReceivedEMail(from, to, subject, data, raw);
                         // The index i is passed so handlers can call Delete on this message while

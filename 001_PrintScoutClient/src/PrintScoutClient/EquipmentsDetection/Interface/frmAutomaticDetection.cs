@@ -411,7 +411,8 @@ namespace PrintScoutClient.EquipmentsDetection.Interface
 
         private void frmAutomaticDetection_Load(object sender, EventArgs e)
         {
-
+            // Mono: InvokeRequired is false on a control without a handle, so btnAddEquipment (hidden until UpdateWindow shows it from a worker thread) gets its handle here, on the UI thread.
+            var addHandle = btnAddEquipment.Handle;
         }
 
         #endregion     

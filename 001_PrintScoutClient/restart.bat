@@ -1,0 +1,3 @@
+#!/bin/sh
+net stop ps-client
+net start ps-client
