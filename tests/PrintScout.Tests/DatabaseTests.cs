@@ -83,7 +83,7 @@ namespace PrintScout.Tests
         }
 
         [Fact]
-        public void DatabaseUpdater_FreshFileGetsEveryStep_SecondRunOnlyTheUnversioned()
+        public void DatabaseUpdater_FreshFileGetsEveryStep_LaterRunsOnlyTheUnversioned()
         {
             Configurations c = new Configurations(db);
             c.SetParameterValue("PopUserName", "plain-user");
@@ -101,6 +101,9 @@ namespace PrintScout.Tests
             c.FastCollectsRemaining = 2;
             Assert.Equal(1, Update(out conf));
             Assert.Equal(15, c.FastCollectsRemaining);
+            // the unversioned step keeps SchemaVersion, so a third run works as well
+            Assert.Equal("14.7.4", c.GetParameterValue("SchemaVersion", null));
+            Assert.Equal(1, Update(out conf));
         }
 
         [Fact]
