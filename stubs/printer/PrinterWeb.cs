@@ -5,7 +5,7 @@
 //    carrying ?accesscode= with PrintScoutUsb.UsbAccessCode.MakePassword(code); a wrong code is
 //    refused with 403.
 // Usage: mono PrinterWeb.exe printer:127.0.0.1:8080 ... usb:127.0.0.4:8082 ...
-// Built by stubs/printer/start.sh with mcs, together with the client's UsbAccessCode.cs.
+// Built by stubs/printer/start.sh with mcs, together with the client's UsbAccessCode.cs and Utilities.cs.
 using System;
 using System.Collections.Generic;
 using System.Net;

@@ -30,8 +30,9 @@ fi
 if alive "$state/web.pid"; then
   echo "PrinterWeb already running (pid $(cat "$state/web.pid"))"
 else
-  src=("$here/PrinterWeb.cs" "$here/../../001_PrintScoutClient/src/PrintScoutUsb/UsbAccessCode.cs")
-  mcs -nologo -out:"$state/PrinterWeb.exe" "${src[@]}" >"$state/mcs.log" 2>&1 \
+  client="$here/../../001_PrintScoutClient/src"
+  src=("$here/PrinterWeb.cs" "$client/PrintScoutUsb/UsbAccessCode.cs" "$client/PrintScoutClient/Utilities.cs")
+  mcs -nologo -r:System.Management.dll -r:System.Data.dll -out:"$state/PrinterWeb.exe" "${src[@]}" >"$state/mcs.log" 2>&1 \
     || { echo "PrinterWeb build failed:"; cat "$state/mcs.log"; exit 1; }
   setsid mono "$state/PrinterWeb.exe" printer:127.0.0.1:8080 printer:127.0.0.2:8080 printer:127.0.0.3:8080 \
     usb:127.0.0.4:8082 >"$state/web.log" 2>&1 < /dev/null &

@@ -1,6 +1,5 @@
 using System;
 using System.Net.NetworkInformation;
-using System.Security.Cryptography;
 using System.Text;
 
 namespace LicenseManager
@@ -41,10 +40,7 @@ namespace LicenseManager
                     data.Append(ni.GetPhysicalAddress().ToString());
                 }
             }
-            using (MD5 md5 = MD5.Create())
-            {
-                hash = BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(data.ToString()))).Replace("-", "");
-            }
+            hash = PrintScoutClient.Utilities.GetMD5(data.ToString());
         }
 
         public override string ToString()

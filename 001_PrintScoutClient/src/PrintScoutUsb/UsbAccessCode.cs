@@ -1,6 +1,5 @@
 using System;
-using System.Security.Cryptography;
-using System.Text;
+using PrintScoutClient;
 
 namespace PrintScoutUsb
 {
@@ -12,27 +11,16 @@ namespace PrintScoutUsb
     public static class UsbAccessCode
     {
         /// <summary>
-        /// Length of the password taken from the MD5 text.
+        /// Length of the password.
         /// </summary>
         private const int PasswordLength = 8;
 
         /// <summary>
-        /// The password of the day for the code, made as Utilities.MakePassword makes its own:
-        /// date + constant + code in capitals, MD5 in hex capitals, first characters.
+        /// The password of the day for the code, made by Utilities.MakePassword.
         /// </summary>
         public static string MakePassword(string code)
         {
-            string constant = "SAF* 0ASFAS     $    <><><";
-
-            string buffer = DateTime.Today.ToString("ddMMyyyy") + constant + code.ToUpper();
-
-            byte[] hash;
-            using (MD5 md5 = MD5.Create())
-            {
-                hash = md5.ComputeHash(Encoding.ASCII.GetBytes(buffer));
-            }
-
-            return BitConverter.ToString(hash).Replace("-", "").Substring(0, PasswordLength);
+            return Utilities.MakePassword(code, PasswordLength);
         }
     }
 }
