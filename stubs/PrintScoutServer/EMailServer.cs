@@ -12,8 +12,9 @@
 //   --mail-token <token>        a client to send orders to before it writes (more than one allowed);
 //                               every client whose mail is read is added
 //   --mail-interval <seconds>   time between two cycles (10)
-// Each cycle reads (and deletes) the mail of the server's mailbox, prints the messages, then mails the
-// orders of the file to the known clients.
+// Each cycle reads (and deletes) the clients' mail of the server's mailbox (mail without a client's pack is
+// left there, so the mailbox may be shared with a client), prints the messages, then mails the orders of the
+// file to the known clients.
 using System;
 using System.Collections.Generic;
 using System.Threading;

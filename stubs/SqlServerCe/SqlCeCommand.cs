@@ -17,12 +17,6 @@ namespace System.Data.SqlServerCe
             CommandText = commandText;
         }
 
-        public SqlCeCommand(string commandText, SqlCeConnection connection)
-        {
-            CommandText = commandText;
-            Connection = connection;
-        }
-
         public override string CommandText { get; set; }
         public override int CommandTimeout { get; set; }
         public override CommandType CommandType { get; set; } = CommandType.Text;

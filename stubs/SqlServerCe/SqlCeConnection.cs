@@ -13,11 +13,6 @@ namespace System.Data.SqlServerCe
 
         public SqlCeConnection() { }
 
-        public SqlCeConnection(string connectionString)
-        {
-            ConnectionString = connectionString;
-        }
-
         /// <summary>
         /// "Data Source=...;Password=..." as SQL CE takes it. Backslashes in the path are made '/';
         /// the password is not used (the SQLite file is not encrypted).

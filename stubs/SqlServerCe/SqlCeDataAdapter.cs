@@ -8,11 +8,6 @@ namespace System.Data.SqlServerCe
     {
         public SqlCeDataAdapter() { }
 
-        public SqlCeDataAdapter(SqlCeCommand selectCommand)
-        {
-            SelectCommand = selectCommand;
-        }
-
         public new SqlCeCommand SelectCommand
         {
             get { return (SqlCeCommand)base.SelectCommand; }

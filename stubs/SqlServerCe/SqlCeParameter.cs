@@ -12,12 +12,6 @@ namespace System.Data.SqlServerCe
 
         public SqlCeParameter() { }
 
-        public SqlCeParameter(string name, object value)
-        {
-            ParameterName = name;
-            Value = value;
-        }
-
         public SqlDbType SqlDbType
         {
             get { return dbType == DbType.DateTime ? SqlDbType.DateTime : SqlDbType.NVarChar; }

@@ -14,7 +14,6 @@ for pair in $USERS; do
     user="${pair%%:*}"
     id "$user" >/dev/null 2>&1 || useradd -m -s /usr/sbin/nologin "$user"
     echo "$pair" | chpasswd
-    [ -e "/var/mail/$user" ] || install -m 660 -o "$user" -g mail /dev/null "/var/mail/$user"
 done
 
 # exim: its own config (first in exim's search path) and the SMTP AUTH password file from /etc/shadow

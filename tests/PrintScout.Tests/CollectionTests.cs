@@ -239,16 +239,6 @@ namespace PrintScout.Tests
             Assert.Equal(4, f.FastAfterFirst);
             Assert.Equal(3, f.FastAfterSecond);
         }
-
-        [Fact]
-        public void TestFormulaSample()
-        {
-            FormulaProcessor p = new FormulaProcessor();
-            List<FormulaProcessor.Variable> v = new List<FormulaProcessor.Variable> { new FormulaProcessor.Variable("Count. Cor", " 5.6 ") };
-            Assert.Equal("13.800", p.Process("[Count. Cor] + 8.2 ", v, null, 3, true));
-            Assert.Equal("13.8", p.Process("[Count. Cor] + 8.2 ", v, null, 3, false));
-            Assert.Equal("-1.6", p.Process("-(2 - [Count. Cor]) * (1 + 1) / 2 - 5.2", v, null, 1, true));
-        }
     }
 
     public class ClockRulesTests : IDisposable

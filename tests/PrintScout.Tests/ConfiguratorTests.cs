@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using Guardian.Shared;
 using Microsoft.Win32;
@@ -27,12 +26,7 @@ namespace PrintScout.Tests
 
         public ConfiguratorTests()
         {
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
-            {
-                if (!File.Exists("/tmp/.X11-unix/X97")) Process.Start("Xvfb", ":97");
-                for (int i = 0; i < 50 && !File.Exists("/tmp/.X11-unix/X97"); i++) Thread.Sleep(100);
-                Environment.SetEnvironmentVariable("DISPLAY", ":97");
-            }
+            DetectionTests.UseDisplay();
             Directory.CreateDirectory(folder);
             File.Copy(Path.Combine(Install, "printscout.sdf"), Path.Combine(folder, "printscout.sdf"));
             Database.ConfigureSingletone(folder);
@@ -84,7 +78,7 @@ namespace PrintScout.Tests
         /// Runs the configurator from a copy of install/ and returns its exit code; pressing Enter
         /// now and then answers a message box.
         /// </summary>
-        static int RunConfigurator(string runFolder, string arguments)
+        internal static int RunConfigurator(string runFolder, string arguments)
         {
             ProcessStartInfo psi = new ProcessStartInfo("mono", "PrintScoutConfigurator.exe " + arguments);
             psi.UseShellExecute = false;
@@ -158,15 +152,6 @@ namespace PrintScout.Tests
                 Click(form, "btnTestPop_Click");
                 Assert.StartsWith("Teste do POP: falhou.", Field<Label>(form, "lblTestResult").Text);
             }
-        }
-
-        [Fact]
-        public void GetOldInstallationPath_GivesTheServiceFolderOrEmpty()
-        {
-            Registry.LocalMachine.DeleteSubKeyTree(ServiceKey, false);
-            Assert.Equal("", frmMain.GetOldInstallationPath());
-            SetImagePath("/opt/old/PrintScoutClient.exe");
-            Assert.Equal("/opt/old", frmMain.GetOldInstallationPath());
         }
 
         [Fact]

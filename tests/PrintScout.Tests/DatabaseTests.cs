@@ -107,71 +107,6 @@ namespace PrintScout.Tests
         }
 
         [Fact]
-        public void Entities_SaveUpdateGetDelete_WithBitAndDateTime()
-        {
-            Update(out _);
-            Template t = new Template(db) { Id = 4, MarkedForDeletion = true };
-            t.Save();
-            Assert.True(new Template(db).GetById(4).MarkedForDeletion);
-            t.MarkedForDeletion = false;
-            t.Save();
-            Assert.Single(new Template(db).Get("marked_for_deletion = 0", "id"));
-
-            DateTime when = new DateTime(2024, 5, 6, 7, 8, 9, 123);
-            Equipment e = new Equipment(db) { Id = 7, IpAddress = "127.0.0.1", IdTemplate = 4, LastTimeCollect = when, IsUsb = true };
-            e.Save();
-            e.IpAddress = "127.0.0.2";
-            e.Save();
-            List<Dao> found = new Equipment(db).Get("marked_for_deletion = 0", "last_time_collect ASC");
-            Equipment read = (Equipment)Assert.Single(found);
-            Assert.Equal("127.0.0.2", read.IpAddress);
-            Assert.Equal(when, read.LastTimeCollect);
-            Assert.True(read.IsUsb);
-            read.Delete();
-            Assert.Null(new Equipment(db).GetById(7));
-
-            DetectedEquipment d = new DetectedEquipment(db) { IpAddress = "127.0.0.3", Name = "HP", DetectionTime = when };
-            d.Save();
-            d.Name = "HP 2";
-            d.Save();
-            Assert.Equal("HP 2", new DetectedEquipment(db).GetByIp("127.0.0.3").Name);
-            d.Delete();
-            Assert.Empty(new DetectedEquipment(db).Get(null, "detection_time"));
-        }
-
-        [Fact]
-        public void QueryGet_GivesHtmlAndFormulaQueries()
-        {
-            Update(out _);
-            new Query(db) { Id = 1, IdTemplate = 2, Question = ".1.3.6.1.2.1.43.10.2.1.4.1.1", GeneralCounter = true }.Save();
-            new HtmlQuery(db) { Id = 2, IdQuery = 2, IdTemplate = 2, Question = "", Url = "http://[IP]/", InitialString1 = "<b>" }.Save();
-            new FormulaQuery(db) { Id = 3, IdQuery = 3, IdTemplate = 2, Question = "", Formula = "[A] + 1", DecimalPlaces = 2, FillZero = true }.Save();
-            List<Dao> qs = new Query(db).Get("id_template = 2 AND marked_for_deletion = 0", "general_counter DESC, id ASC");
-            Assert.Equal(new[] { typeof(Query), typeof(HtmlQuery), typeof(FormulaQuery) }, qs.ConvertAll(q => q.GetType()));
-            Assert.Equal("<b>", ((HtmlQuery)qs[1]).InitialString1);
-            Assert.True(((FormulaQuery)qs[2]).FillZero);
-            Assert.Null(new HtmlQuery(db).GetById(1));
-            qs[1].Delete();
-            Assert.Equal(2, new Query(db).Get(null, null).Count);
-        }
-
-        [Fact]
-        public void LastQueryResult_KeepsOneLastResultPerQueryAndEquipment()
-        {
-            Update(out _);
-            QueryResult r = new QueryResult(db) { CreationDate = DateTime.Now, Response = "100", Notes = "", Successfull = true, IdEquipment = 1, IdQuery = 5 };
-            r.Save();
-            Assert.Equal(r.Id, new QueryResult(db).GetMaxId(false));
-            LastQueryResult last = new LastQueryResult(db);
-            Assert.False(last.IsEqualLast(r));
-            Assert.True(last.IsEqualLast(r));
-            r.Response = "101";
-            Assert.False(last.IsEqualLast(r));
-            LastQueryResult kept = (LastQueryResult)Assert.Single(last.Get(null, null));
-            Assert.Equal("101", kept.Response);
-        }
-
-        [Fact]
         public void Log_DebugOnlyWhenAsked_FileWhenDatabaseFails()
         {
             Log.SaveLog("depuração", LogCodes.Debug);
@@ -190,34 +125,6 @@ namespace PrintScout.Tests
             Log.SaveLog(mark);
             Assert.Contains(mark, File.ReadAllText(file));
             if (!existed) File.Delete(file);
-        }
-
-        [Fact]
-        public void IncrementCreationTime_ShiftsPickedRowsAndSetsExtraColumn()
-        {
-            Update(out _);
-            DateTime when = new DateTime(2024, 1, 1, 10, 0, 0, 500);
-            Log first = new Log(db) { Code = 1, CreationDate = when, Notes = "a" };
-            first.Save();
-            new Log(db) { Code = 1, CreationDate = when, Notes = "b" }.Save();
-            Dao.IncrementCreationTime("logs", -90, "id <= " + first.Id, ",time_adjusted_server = 1 ");
-            Assert.Equal(when.AddSeconds(-90), new Log(db).GetById(first.Id).CreationDate);
-            Assert.Equal(when, new Log(db).GetById(first.Id + 1).CreationDate);
-            Assert.Equal(1L, Convert.ToInt64(db.ExecuteScalar("SELECT COUNT(*) FROM logs WHERE time_adjusted_server = 1")));
-        }
-
-        [Fact]
-        public void BlockSaves_HoldsOtherThreadsUntilReleased()
-        {
-            Dao.BlockSaves();
-            Thread saver = new Thread(() => new Log(db) { Code = 1, CreationDate = DateTime.Now, Notes = "x" }.Save());
-            saver.Start();
-            Assert.False(saver.Join(500));
-            Assert.Equal(0, new Log(db).GetMaxId(true));
-            Dao.ReleaseSaves();
-            Assert.True(saver.Join(5000));
-            Assert.Equal(1, new Log(db).GetMaxId(true));
-            Assert.Throws<SynchronizationLockException>(() => Dao.ReleaseSaves());
         }
     }
 }

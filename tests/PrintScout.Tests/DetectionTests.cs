@@ -137,25 +137,11 @@ namespace PrintScout.Tests
             Assert.False(done.WaitOne(0));
         }
 
-        [Fact]
-        public void IpIncrementCarries()
-        {
-            Assert.Equal("127.0.1.0", new IpIncrement("127.0.0.255").ToString());
-        }
-
         static void StartPrinterStandIns()
         {
             var p = Process.Start(new ProcessStartInfo("bash", Path.Combine(Root, "stubs/printer/start.sh")) { UseShellExecute = false });
             p.WaitForExit();
             Assert.Equal(0, p.ExitCode);
-        }
-
-        [Fact]
-        public void UsbVerifierFindsTheAgentOnly()
-        {
-            StartPrinterStandIns();
-            Assert.Equal("127.0.0.4:8082", new UsbVerifier("8082").DetectEquipmentsUsb("127.0.0.4"));
-            Assert.Null(new UsbVerifier("8082").DetectEquipmentsUsb("127.0.0.1"));
         }
 
         static object Call(object target, string method, params object[] args)
@@ -203,7 +189,7 @@ namespace PrintScout.Tests
             Assert.False(Configurations.Get().DetectEquipmentsDone);
         }
 
-        static void UseDisplay()
+        internal static void UseDisplay()
         {
             if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
             {

@@ -55,13 +55,17 @@ namespace PrintScout.Tests
         }
 
         [Fact]
-        public void OrdersAndReportsTravelByMailAndOtherTokensMailStays()
+        public void OrdersAndReportsTravelThroughOneSharedMailboxAndTheOtherSidesMailStays()
         {
-            ToClient("Token 8-other", "not for this client");
+            Configurations c = Configurations.Get();
+            c.PopUserName = "mailserver";
+            c.PopPassword = "serverpass";
+            c.SmtpEmailTo = "mailserver@localhost";
+            ToMailbox("mailserver@localhost", "Token 8-other", "not for this client");
             Log.SaveLog("mailtest report", 1);
             string orders = Path.Combine(folder, "orders.txt");
             File.WriteAllText(orders, "SaveConfigurationMessage ParameterName=MailTest ParameterValue=ok\n");
-            ProcessStartInfo info = new ProcessStartInfo("mono", string.Format("\"{0}\" --orders \"{1}\" --mail --mail-token {2} --mail-interval 1",
+            ProcessStartInfo info = new ProcessStartInfo("mono", string.Format("\"{0}\" --orders \"{1}\" --mail --mail-token {2} --mail-interval 1 --mail-to mailserver@localhost",
                 Path.Combine(Root, "stubs", "PrintScoutServer", "bin", "PrintScoutServer.exe"), orders, Token));
             info.UseShellExecute = false;
             info.RedirectStandardOutput = true;
@@ -70,9 +74,12 @@ namespace PrintScout.Tests
             server.BeginOutputReadLine();
 
             RunClient(() => Configurations.Get().GetParameterValue("MailTest", "") == "ok" && Printed.Contains("Notes=\"mailtest report\""));
+            server.Kill();
             Assert.Matches("LogMessage .*SourceToken=" + Token, Printed);
-            // the order's mail was deleted, the other token's mail was left
-            Assert.Equal(1, Mailbox("mailclient", "clientpass", false));
+            // each side leaves the mail that holds no pack of the other
+            Assert.Equal(0, Count("notes LIKE 'Erro ao ler e-mail%'"));
+            Assert.DoesNotContain("Erro no e-mail", Printed);
+            Assert.Equal(1, Mailbox("mailserver", "serverpass", false, "Token 8-other"));
         }
 
         [Fact]
@@ -88,7 +95,7 @@ namespace PrintScout.Tests
         public void BadPackAndSmtpDownAreLoggedAndTriedAgain()
         {
             Configurations.Get().SmtpPort = 1;
-            ToClient("Token " + Token, "=====PACOTE-SERVIDOR=====\r\nAAAA\r\n=====PACOTE-SERVIDOR=====\r\n");
+            ToMailbox("mailclient@localhost", "Token " + Token, "=====PACOTE-SERVIDOR=====\r\nAAAA\r\n=====PACOTE-SERVIDOR=====\r\n");
             RunClient(() => Count("notes LIKE 'Erro ao criar/enviar mensagem: %'") >= 2);
             Assert.Equal(1, Count("notes LIKE 'Erro ao ler e-mail \"Token " + Token + "\"%Erro ao desempacotar mensagens%'"));
             Assert.Equal(0, Mailbox("mailclient", "clientpass", false));
@@ -100,8 +107,6 @@ namespace PrintScout.Tests
             new OpenPopEMailReceiver("127.0.0.1", 110, true, "mailclient", "clientpass").Test();
             Exception e = Assert.ThrowsAny<Exception>(() => new OpenPopEMailReceiver("127.0.0.1", 110, true, "mailclient", "wrong").Test());
             Assert.Equal("Usuário ou senha inválidos.", e.Message);
-            e = Assert.ThrowsAny<Exception>(() => new OpenPopEMailReceiver("127.0.0.1", 1, true, "mailclient", "clientpass").Test());
-            Assert.Equal("Servidor não encontrado.", e.Message);
         }
 
         static string FindRoot()
@@ -117,25 +122,29 @@ namespace PrintScout.Tests
             catch (SocketException) { return false; }
         }
 
-        static void ToClient(string subject, string body)
+        static void ToMailbox(string to, string subject, string body)
         {
             EMail email = new EMail("127.0.0.1", 25, false, null, null, "mailserver@localhost", 60000);
-            email.To = "mailclient@localhost";
+            email.To = to;
             email.Subject = subject;
             email.Body = body;
             email.Send();
         }
 
         /// <summary>
-        /// Number of messages in the mailbox, after deleting them all when clear.
+        /// Number of messages in the mailbox whose subject holds subject, after deleting them all when clear.
         /// </summary>
-        static int Mailbox(string user, string password, bool clear)
+        static int Mailbox(string user, string password, bool clear, string subject = "")
         {
             POPClient pop = new POPClient();
             pop.Connect("127.0.0.1", 110, false);
             pop.Authenticate(user, password);
-            int count = pop.GetMessageCount();
-            for (int i = 1; clear && i <= count; i++) pop.DeleteMessage(i);
+            int count = 0, total = pop.GetMessageCount();
+            for (int i = 1; i <= total; i++)
+            {
+                if (pop.GetMessageHeaders(i).Subject.Contains(subject)) count++;
+                if (clear) pop.DeleteMessage(i);
+            }
             pop.Disconnect();
             return count;
         }

@@ -4,6 +4,8 @@ using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -143,21 +145,47 @@ namespace PrintScout.Tests
         }
 
         [Fact]
-        public void UpdaterStopsServiceSwapsClientRestartsItAndClientLogsOutcome()
+        public void ServerUpdateIsPutTogetherRunsItsSqlAndTheUpdaterSwapsItIn()
         {
-            InstallClient();
-            Assert.Equal(0, Run("net", "start ps-client"));
-            Assert.True(WaitForLog("Iniciando PrintScout Client"));
+            Configurations config = InstallClient();
+            TcpListener port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            config.WebServiceUrl = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
+            port.Stop();
+            config.Token = "7-update";
+            config.WebServiceProxyAuto = false;
             byte[] newClient = File.ReadAllBytes(AppFile("PrintScoutClient.exe")).Concat(new byte[16]).ToArray();
-            File.WriteAllBytes(AppFile("PrintScoutClient2.exe"), newClient);
-
-            Assert.Equal(0, RunUpdater());
-
+            File.WriteAllBytes(Path.Combine(folder, "piece1"), newClient.Take(100000).ToArray());
+            File.WriteAllBytes(Path.Combine(folder, "piece2"), newClient.Skip(100000).ToArray());
+            File.WriteAllText(Path.Combine(folder, "orders.txt"), string.Format("UpdateFilePieceMessage PieceNumber=1 Data=@{0}/piece1\n" +
+                "UpdateFilePieceMessage PieceNumber=2 Data=@{0}/piece2\n" +
+                "UpdateClientMessage Version=14.7.5 Sqls=\"CREATE TABLE update_test (id int)|INSERT INTO update_test VALUES (7)\" ExecutableData=\n", folder));
+            using (Process server = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" --orders \"{1}\" --http {2}",
+                Path.Combine(Root, "stubs/PrintScoutServer/bin/PrintScoutServer.exe"), Path.Combine(folder, "orders.txt"), config.WebServiceUrl)) { UseShellExecute = false }))
+            {
+                try
+                {
+                    Assert.Equal(0, Run("net", "start ps-client"));
+                    Assert.True(WaitForLog("Atualização bem sucedida."));
+                }
+                finally
+                {
+                    server.Kill();
+                }
+            }
             Assert.Equal(newClient, File.ReadAllBytes(AppFile("PrintScoutClient.exe")));
             Assert.False(File.Exists(AppFile("PrintScoutClient2.exe")));
-            Assert.True(WaitForLog("Atualização bem sucedida."));
-            Assert.False(File.Exists(AppFile("update.txt")));
-            Assert.Equal(0, Run("net", "stop ps-client"));
+            Assert.Equal(7L, Convert.ToInt64(Database.Get(app).ExecuteScalar("SELECT id FROM update_test")));
+        }
+
+        [Fact]
+        public void ConfiguratorInstallRunSavesInstallsAndStartsTheService()
+        {
+            DetectionTests.UseDisplay();
+            InstallClient();
+            Assert.Equal(0, ConfiguratorTests.RunConfigurator(app, "-install"));
+            Assert.True(WaitForLog("Iniciando PrintScout Client"));
+            Assert.True(File.Exists(Path.Combine(folder, "run/ps-client.lock")));
         }
 
         [Fact]

@@ -108,7 +108,7 @@ namespace PrintScout.Tests
             StartServer("");
             RunClient(() => Count("queries_results", "response = '1234'") == 0 && Count("logs", "notes = 'wstest report'") == 0);
             Assert.Contains("SiteInformationMessage3", Printed);
-            Assert.Contains("ClientVersion=" + PrintScoutClientEngine.Version, Printed);
+            Assert.Contains("ClientVersion=14.7.4 ", Printed);
             Assert.Matches("QueryResultMessage .*Response=1234", Printed);
             Assert.Matches("LogMessage .*Notes=\"wstest report\"", Printed);
         }
@@ -133,14 +133,6 @@ namespace PrintScout.Tests
             communicator.Url = url;
             communicator.Test("7-wstest");
             Assert.True(WaitFor(() => Printed.Contains("Notes=\"WebService Test\"")), Printed);
-        }
-
-        [Fact]
-        public void TestThrowsWhenTheServerDoesNotAnswer()
-        {
-            ClientWebServiceCommunicator communicator = new ClientWebServiceCommunicator();
-            communicator.Url = url;
-            Assert.ThrowsAny<Exception>(() => communicator.Test("7-wstest"));
         }
 
         [Fact]

@@ -58,8 +58,9 @@ namespace PrintScout.Communication
         public virtual string SubjectFilter { get; set; }
 
         /// <summary>
-        /// deleteReadEMails: apaga da caixa POP3 cada e-mail lido (mesmo que o seu pacote não possa ser
-        /// lido, para não repetir o erro a cada ciclo).
+        /// deleteReadEMails: apaga da caixa POP3 cada e-mail lido que traz um pacote entre
+        /// ReceiveBodyDelimiter (mesmo que o pacote não possa ser lido, para não repetir o erro a cada
+        /// ciclo). Um e-mail sem esse pacote é do outro lado (caixa compartilhada) e fica na caixa.
         /// </summary>
         public EMailCommunicator(bool deleteReadEMails)
             : base()
@@ -114,9 +115,12 @@ namespace PrintScout.Communication
 
         void receiver_Received(object sender, EMailReceiverReceivedEventArgs e)
         {
+            // sem pacote deste lado: e-mail do outro lado, não é lido nem apagado
+            string pack = FindPack(e.ReceivedEMail.Bodies);
+            if (pack == null) return;
             try
             {
-                byte[] data = ReadPack(e.ReceivedEMail.Bodies);
+                byte[] data = Convert.FromBase64String(pack);
                 List<Message> messages;
                 try
                 {
@@ -157,9 +161,9 @@ namespace PrintScout.Communication
         }
 
         /// <summary>
-        /// O pacote do primeiro corpo que o tem entre dois ReceiveBodyDelimiter.
+        /// O pacote (Base64) do primeiro corpo que o tem entre dois ReceiveBodyDelimiter; null se nenhum o tem.
         /// </summary>
-        private byte[] ReadPack(string[] bodies)
+        private string FindPack(string[] bodies)
         {
             foreach (string body in bodies)
             {
@@ -168,9 +172,9 @@ namespace PrintScout.Communication
                 begin += ReceiveBodyDelimiter.Length;
                 int end = body.IndexOf(ReceiveBodyDelimiter, begin);
                 if (end < 0) continue;
-                return Convert.FromBase64String(body.Substring(begin, end - begin));
+                return body.Substring(begin, end - begin);
             }
-            throw new Exception("Pacote não encontrado no corpo do e-mail.");
+            return null;
         }
     }
 }
