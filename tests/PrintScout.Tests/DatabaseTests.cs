@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using Guardian.Shared;
 using PrintScoutClient;
@@ -11,7 +9,7 @@ using Xunit;
 namespace PrintScout.Tests
 {
     /// <summary>
-    /// The local database: settings, entities, the configurator's schema update and the SQL CE
+    /// The local database: settings, logs, the configurator's schema update and the SQL CE
     /// stand-in under them, on a copy of install/printscout.sdf.
     /// </summary>
     public class DatabaseTests : IDisposable

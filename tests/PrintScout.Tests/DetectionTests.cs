@@ -11,7 +11,6 @@ using Guardian.Shared;
 using PrintScout.Messaging;
 using PrintScoutClient;
 using PrintScoutClient.EquipmentsDetection.Interface;
-using PrintScoutClient.Usb;
 using Xunit;
 using Message = PrintScout.Messaging.Message;
 
