@@ -147,7 +147,8 @@ namespace PrintScoutUpdater
 
             // Aguarda o timeout
             DateTime now = DateTime.Now;
-            while (new ServiceController(serviceName).Status != ServiceControllerStatus.Stopped)
+            ServiceController status = new ServiceController(serviceName);
+            while (status.Status != ServiceControllerStatus.Stopped)
             {
                 TimeSpan elapsed = DateTime.Now - now;
                 if (elapsed >= maxWaitTime)
@@ -156,7 +157,9 @@ namespace PrintScoutUpdater
                 }
 
                 Thread.Sleep(250);
+                status.Refresh();
             }
+            status.Dispose();
 
             Thread.Sleep(5000);
 

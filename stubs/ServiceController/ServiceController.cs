@@ -11,7 +11,7 @@ namespace System.ServiceProcess
         Running = 4
     }
 
-    public class ServiceController
+    public class ServiceController : IDisposable
     {
         readonly string serviceName;
 
@@ -58,6 +58,17 @@ namespace System.ServiceProcess
             {
                 throw new InvalidOperationException(string.Format("Cannot stop {0} service on computer '.'. {1}", serviceName, output.Trim()));
             }
+        }
+
+        /// <summary>
+        /// Nothing is kept between reads here: Status asks "sc query" each time.
+        /// </summary>
+        public void Refresh()
+        {
+        }
+
+        public void Dispose()
+        {
         }
 
         static int Run(string command, string arguments, out string output)

@@ -223,6 +223,8 @@ namespace PrintScout.Tests
         {
             Assert.Equal(new[] { "12345||True" }, f.Results(3, 13));
             Assert.Equal(new[] { "|AccessCode não encontrado.|False" }, f.Results(4, 13));
+            Assert.True(Utilities.ValidatePassword(PrintScoutUsb.UsbAccessCode.MakePassword("AB12"), "AB12"));
+            Assert.False(Utilities.ValidatePassword("", "AB12"));
         }
 
         [Fact]

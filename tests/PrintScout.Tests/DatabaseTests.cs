@@ -78,6 +78,10 @@ namespace PrintScout.Tests
             Assert.NotEqual("cliente@127.0.0.1", other.GetParameterValue("SmtpUserName", null));
             c.DeleteParameter("IntervalCollectData");
             Assert.Equal(TimeSpan.FromMinutes(10), other.IntervalCollectData);
+            // a value escaped for SQL is stored as given
+            string text = @"it's C:\50% *#";
+            db.ExecuteSql("INSERT INTO configurations(parameter_name, parameter_value) VALUES('Escaped', '" + db.Escape(text) + "')");
+            Assert.Equal(text, c.GetParameterValue("Escaped", null));
         }
 
         [Fact]

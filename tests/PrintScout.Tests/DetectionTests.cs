@@ -163,6 +163,8 @@ namespace PrintScout.Tests
             Configurations.Get().SnmpTimeout = TimeSpan.FromSeconds(1);
             // Known addresses: a collected equipment and one detected before.
             new Equipment(db) { Id = 1, IpAddress = "127.0.0.2", IdTemplate = 1 }.Save();
+            // 127.0.0.10 holds the text 127.0.0.1, which is still probed
+            new Equipment(db) { Id = 2, IpAddress = "127.0.0.10", IdTemplate = 1 }.Save();
             new DetectedEquipment(db) { IpAddress = "127.0.0.3", Name = "Antiga", DetectionTime = DateTime.Now }.Save();
 
             object detector = Activator.CreateInstance(Client.GetType("PrintScoutClient.EquipmentDetector"));

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net.Mail;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -95,10 +96,21 @@ namespace PrintScout.Tests
         public void BadPackAndSmtpDownAreLoggedAndTriedAgain()
         {
             Configurations.Get().SmtpPort = 1;
+            // a blind copy (no To) is read past, and stays for it holds no pack
+            using (SmtpClient smtp = new SmtpClient("127.0.0.1", 25))
+            {
+                MailMessage blind = new MailMessage();
+                blind.From = new MailAddress("mailserver@localhost");
+                blind.Bcc.Add("mailclient@localhost");
+                blind.Subject = "Token " + Token + " blind";
+                blind.Body = "sem pacote";
+                smtp.Send(blind);
+            }
             ToMailbox("mailclient@localhost", "Token " + Token, "=====PACOTE-SERVIDOR=====\r\nAAAA\r\n=====PACOTE-SERVIDOR=====\r\n");
             RunClient(() => Count("notes LIKE 'Erro ao criar/enviar mensagem: %'") >= 2);
             Assert.Equal(1, Count("notes LIKE 'Erro ao ler e-mail \"Token " + Token + "\"%Erro ao desempacotar mensagens%'"));
-            Assert.Equal(0, Mailbox("mailclient", "clientpass", false));
+            Assert.Equal(1, Mailbox("mailclient", "clientpass", false));
+            Assert.Equal(1, Mailbox("mailclient", "clientpass", false, "blind"));
         }
 
         [Fact]

@@ -79,9 +79,15 @@ namespace PrintScout.Tests
             Assert.Equal("none", Configurations.Get().GetParameterValue("WsGone", "none"));
             Assert.NotNull(new Template(db).GetById(5));
 
-            File.WriteAllText(orders, "DeleteEquipmentMessage IdEquipment=12\nDeleteQueryMessage IdQuery=22\nDeleteTemplateMessage IdTemplate=5\n");
+            // 11, 21 and 6 are deleted and saved again, so they stay
+            File.WriteAllText(orders, "DeleteEquipmentMessage IdEquipment=12\nDeleteQueryMessage IdQuery=22\nDeleteTemplateMessage IdTemplate=5\n" +
+                "SaveTemplateMessage IdTemplate=6\nDeleteTemplateMessage IdTemplate=6\nSaveTemplateMessage IdTemplate=6\n" +
+                "DeleteEquipmentMessage IdEquipment=11\nSaveEquipmentMessage IdEquipment=11 IpAddress=127.0.0.211 IdTemplate=1\n" +
+                "DeleteQueryMessage IdQuery=21\nSaveQueryMessage3 IdQuery=21 IdTemplate=1 Question=.1.3.6.1.2.1.43.10.2.1.4.1.1 GeneralCounter=True DataTypeName=Pages\n");
             RunClient(() => new Equipment(db).GetById(12) == null && new Query(db).GetById(22) == null && new Template(db).GetById(5) == null);
             Assert.NotNull(new Equipment(db).GetById(11));
+            Assert.NotNull(new Query(db).GetById(21));
+            Assert.NotNull(new Template(db).GetById(6));
 
             File.WriteAllText(orders, "DeactivateClientMessage\n");
             RunClient(() => new Equipment(db).GetById(11) == null && new Query(db).GetById(21) == null);
@@ -146,6 +152,25 @@ namespace PrintScout.Tests
             string line = Array.Find(Printed.Split('\n'), l => l.Contains("Notes=\"wstest clock\""));
             DateTime sent = DateTime.Parse(System.Text.RegularExpressions.Regex.Match(line, "LogDateTime=\"([^\"]+)\"").Groups[1].Value);
             Assert.InRange((sent - saved).TotalSeconds, 3540, 3660);
+
+            // a server answering without a date is an error, not a date of year 1
+            server.Kill();
+            server.WaitForExit();
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            listener.BeginGetContext(r =>
+            {
+                HttpListenerContext context = listener.EndGetContext(r);
+                byte[] body = Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?><s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><GetDateTimeResponse xmlns=\"http://tempuri.org/\"/></s:Body></s:Envelope>");
+                context.Response.ContentType = "text/xml; charset=utf-8";
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            }, null);
+            ClientWebServiceCommunicator communicator = new ClientWebServiceCommunicator();
+            communicator.Url = url;
+            Assert.Equal("WebService não retornou data e hora.", Assert.ThrowsAny<Exception>(() => communicator.GetDateTime()).Message);
+            listener.Close();
         }
 
         [Fact]

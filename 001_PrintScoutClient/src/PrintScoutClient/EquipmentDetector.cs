@@ -73,7 +73,7 @@ namespace PrintScoutClient
                 // evita looping infinito
                 if (c++ >= 1000) break;
                 // se já existe na tabela de equipamentos ...
-                List<Dao> eqs = equipment.Get("ip_address LIKE '%" + curIp.Replace("'", "''") + "%'", "");
+                List<Dao> eqs = equipment.Get("ip_address = '" + curIp.Replace("'", "''") + "' OR ip_address LIKE '" + curIp.Replace("'", "''") + ":%'", "");
                 if (eqs.Count > 0)
                 {
                     curIp = new IpIncrement(curIp).ToString();
@@ -81,7 +81,7 @@ namespace PrintScoutClient
                 }
 
                 // se já existe na tabela de equipamentos detectados ...
-                List<Dao> deq = detectedEquipment.Get("ip_address LIKE '%" + curIp.Replace("'", "''") + "%'", "");
+                List<Dao> deq = detectedEquipment.Get("ip_address = '" + curIp.Replace("'", "''") + "' OR ip_address LIKE '" + curIp.Replace("'", "''") + ":%'", "");
                 if (deq.Count > 0)
                 {
                     curIp = new IpIncrement(curIp).ToString();

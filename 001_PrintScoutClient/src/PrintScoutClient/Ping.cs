@@ -17,16 +17,17 @@ namespace PrintScoutClient
         {
             try
             {
-                System.Net.NetworkInformation.Ping ping = new System.Net.NetworkInformation.Ping();
                 PingReply pingResponse;
-
-                if (timeout == 0)
+                using (System.Net.NetworkInformation.Ping ping = new System.Net.NetworkInformation.Ping())
                 {
-                    pingResponse = ping.Send(address);
-                }
-                else
-                {
-                    pingResponse = ping.Send(address, timeout);
+                    if (timeout == 0)
+                    {
+                        pingResponse = ping.Send(address);
+                    }
+                    else
+                    {
+                        pingResponse = ping.Send(address, timeout);
+                    }
                 }
 
                 // Statuses other than Success, including timeouts, count as no reply.

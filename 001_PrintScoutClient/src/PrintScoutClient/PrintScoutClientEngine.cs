@@ -305,16 +305,18 @@ namespace PrintScoutClient
                 FileName = p,
                 WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden
             };
-            System.Diagnostics.Process pr = System.Diagnostics.Process.Start(psi);
-            if (wait)
+            using (System.Diagnostics.Process pr = System.Diagnostics.Process.Start(psi))
             {
-                // Polls every second until the batch exits, then waits four more seconds for the
-                // service to settle.
-                while (!pr.HasExited)
+                if (wait)
                 {
-                    Thread.Sleep(1000);
+                    // Polls every second until the batch exits, then waits four more seconds for the
+                    // service to settle.
+                    while (!pr.HasExited)
+                    {
+                        Thread.Sleep(1000);
+                    }
+                    Thread.Sleep(4000);
                 }
-                Thread.Sleep(4000);
             }
         }
 
@@ -332,14 +334,16 @@ namespace PrintScoutClient
                 Arguments = "stop " + PrintScoutClientEngine.ServiceShortName,
                 WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden
             };
-            System.Diagnostics.Process pr = System.Diagnostics.Process.Start(psi);
-            if (wait)
+            using (System.Diagnostics.Process pr = System.Diagnostics.Process.Start(psi))
             {
-                while (!pr.HasExited)
+                if (wait)
                 {
-                    Thread.Sleep(1000);
+                    while (!pr.HasExited)
+                    {
+                        Thread.Sleep(1000);
+                    }
+                    Thread.Sleep(4000);
                 }
-                Thread.Sleep(4000);
             }
         }
 
@@ -356,14 +360,16 @@ namespace PrintScoutClient
                 Arguments = "start " + PrintScoutClientEngine.ServiceShortName,
                 WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden
             };
-            System.Diagnostics.Process pr = System.Diagnostics.Process.Start(psi);
-            if (wait)
+            using (System.Diagnostics.Process pr = System.Diagnostics.Process.Start(psi))
             {
-                while (!pr.HasExited)
+                if (wait)
                 {
-                    Thread.Sleep(1000);
+                    while (!pr.HasExited)
+                    {
+                        Thread.Sleep(1000);
+                    }
+                    Thread.Sleep(4000);
                 }
-                Thread.Sleep(4000);
             }
         }
 
@@ -710,7 +716,6 @@ namespace PrintScoutClient
                                                 qresx.Notes = "";
                                                 qresx.Response = "SnmpOff";
                                                 qresx.Successfull = true;
-                                                qresx.Save();
                                                 if (!lastQuRes.IsEqualLast(qresx))
                                                 {
                                                     qresx.Save();

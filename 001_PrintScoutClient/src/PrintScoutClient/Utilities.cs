@@ -172,9 +172,9 @@ namespace PrintScoutClient
 
             string pass = MakePassword(code, password.Length);
 
-            // compares the given password to the one generated
+            // compares the given password to the one generated; an empty password is never valid
 
-            return password.ToUpper() == pass.ToUpper();
+            return password.Length > 0 && password.ToUpper() == pass.ToUpper();
         }
 
 

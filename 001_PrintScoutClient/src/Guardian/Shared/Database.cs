@@ -23,14 +23,9 @@ namespace Guardian.Shared
          * */
         public virtual string Escape(string data)
         {
-            // Backslashes are doubled first, so the backslashes added by the later replacements
-            // are not doubled again.
-            data = data.Replace("\\", "\\\\");
-            data = data.Replace("'", @"\'");
-            data = data.Replace("\"", @"\""");
-            data = data.Replace("*", @"\*");
-            data = data.Replace("%", @"\%");
-            data = data.Replace("#", @"\#");
+            // O SQL Server Compact não usa barra invertida como escape: a aspa simples é dobrada,
+            // e os outros caracteres ficam como estão.
+            data = data.Replace("'", "''");
             return data;
         }
 

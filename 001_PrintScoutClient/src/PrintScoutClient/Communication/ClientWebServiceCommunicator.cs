@@ -136,6 +136,8 @@ namespace PrintScoutClient.Communication
             DateTime dateTimeWS;
             DateTime now1 = DateTime.Now;
             this.webService.GetDateTime(out dateTimeWS, out success);
+            if (!success)
+                throw new Exception("WebService não retornou data e hora.");
             DateTime now2 = DateTime.Now;
             TimeSpan dt = now2 - now1;
             dt = new TimeSpan(dt.Ticks / 2);

@@ -129,20 +129,19 @@ namespace PrintScoutClient.Html
 	            }
 			}
 
-            // Send the request and get the response.
-            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+            // Send the request and get the response; the using blocks release it also on error.
+            using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+            {
+                // Get the response stream.
+                Stream streamResponse = response.GetResponseStream();
 
-            // Get the response stream.
-            Stream streamResponse = response.GetResponseStream();
-
-            // Create the stream reader.
-            StreamReader reader = new StreamReader(streamResponse, System.Text.Encoding.UTF8);
-            // The body is always decoded as UTF-8, whatever charset the server declares.
-            result = reader.ReadToEnd();
-
-            // Cleanup
-            reader.Close();
-            streamResponse.Close();
+                // Create the stream reader.
+                using (StreamReader reader = new StreamReader(streamResponse, System.Text.Encoding.UTF8))
+                {
+                    // The body is always decoded as UTF-8, whatever charset the server declares.
+                    result = reader.ReadToEnd();
+                }
+            }
 
             return result;
         }

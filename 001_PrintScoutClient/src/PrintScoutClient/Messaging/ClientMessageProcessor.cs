@@ -417,6 +417,7 @@ namespace PrintScoutClient.Messaging
 				q = new Query(database);
 				q.Id = saveQueryMessage.IdQuery;
 			}
+			q.MarkedForDeletion = false;
 			q.Question = saveQueryMessage.Question;
 			q.IdTemplate = saveQueryMessage.IdTemplate;
 			if (saveQueryMessage is SaveQueryMessage2)
@@ -492,6 +493,7 @@ namespace PrintScoutClient.Messaging
 				t = new Template(database);
 				t.Id = saveTemplateMessage.IdTemplate;
 			}
+			t.MarkedForDeletion = false;
 			t.Save();
 		}
 		
@@ -513,6 +515,7 @@ namespace PrintScoutClient.Messaging
 				e = new Equipment(database);
 				e.Id = saveEquipmentMessage.IdEquipment;
 			}
+			e.MarkedForDeletion = false;
 			e.IpAddress = saveEquipmentMessage.IpAddress;
 			e.IdTemplate = saveEquipmentMessage.IdTemplate;
 			if (saveEquipmentMessage is SaveEquipmentMessage2)
@@ -629,6 +632,8 @@ namespace PrintScoutClient.Messaging
 	    		}
 	    		catch
 	    		{
+	    			if(fileStream != null)
+	    				fileStream.Close();
 	    			System.Threading.Thread.Sleep(3000);
 		    		fileStream = new FileStream(fullpath, FileMode.Append);
 		    		fileStream.Write(updateFilePieceMessage.Data, 0, updateFilePieceMessage.Data.Length);

@@ -623,9 +623,10 @@ namespace PrintScoutClient.Snmp
                 // live instance already has the same hash code; startup and the count increment
                 // are then skipped.
                 instances.Add(GetHashCode(), this);
-                // Startup and the count increment run under the same lock as the decrement in
-                // Dispose, which calls SnmpCleanup once the count reaches zero.
-                SnmpStartup();
+                // Startup (for the first instance only) and the count increment run under the same
+                // lock as the decrement in Dispose, which calls SnmpCleanup once the count reaches zero.
+                if (instanceCount == 0)
+                    SnmpStartup();
                 instanceCount++;
             }
 
@@ -663,6 +664,8 @@ namespace PrintScoutClient.Snmp
             // bytes the callback reads.
             if (clientData != IntPtr.Zero)
                 Marshal.FreeHGlobal(clientData);
+            if (disposing)
+                callbackWait.Close();
             
             disposed = true;
         }
@@ -762,7 +765,7 @@ namespace PrintScoutClient.Snmp
                     throw new WinAPISnmpException(SnmpGetLastError(IntPtr.Zero).ToString());
 
                 // Establecemos el timeout
-                status = SnmpSetTimeout(sourceEntity, (uint)(this.Timeout.Seconds * 100));
+                status = SnmpSetTimeout(destinationEntity, (uint)(this.Timeout.TotalMilliseconds / 10));
                 if (status != SNMPAPI_STATUS.SNMPAPI_SUCCESS)
                     throw new WinAPISnmpException(SnmpGetLastError(IntPtr.Zero).ToString());
 
@@ -858,7 +861,8 @@ namespace PrintScoutClient.Snmp
                     data = "";
                     foreach (byte encodedByte in encodedBytes)
                         data += Uri.HexEscape((char)encodedByte);
-                    data = data.Remove(0, 1).Replace('%', ' ');
+                    if (data.Length > 0)
+                        data = data.Remove(0, 1).Replace('%', ' ');
                 }
                 return new SnmpQuery(SnmpQueryStatus.Success, SnmpDataType.String, data);
             }

@@ -28,12 +28,9 @@ namespace Guardian.Shared
 			string[] v1 = version.Split( new char[] { '.' } );
 			string[] v2 = other.version.Split( new char[] { '.' } );
 
-			// Only versions with the same number of dotted fields compare; "5.2" against "5.2.1"
-			// throws.
-			if( v1.Length != v2.Length )
-				throw new System.ArgumentException( "Different minor versions count." );
-
-			for( int i = 0; i < v1.Length; i++ )
+			// The fields both versions have are compared first; when they are all equal, the version
+			// with more fields is the greater, so "5.2" sorts below "5.2.1" and "5.2.0".
+			for( int i = 0; i < v1.Length && i < v2.Length; i++ )
 			{
 				string sV1 = v1[i];
 				string sV2 = v2[i];
@@ -48,7 +45,7 @@ namespace Guardian.Shared
 					return -1;
 			}
 
-			return 0;
+			return v1.Length.CompareTo( v2.Length );
 		}
 
 		public override bool Equals( object obj )
@@ -60,8 +57,11 @@ namespace Guardian.Shared
 
 		public override int GetHashCode()
 		{
-			// Hash uses the text, so "5.02" and "5.2" compare equal yet hash differently.
-			return this.version.GetHashCode();
+			// Hash uses the field values, as CompareTo does, so "5.02" and "5.2" hash alike.
+			int hash = 0;
+			foreach( string field in version.Split( new char[] { '.' } ) )
+				hash = hash * 31 + System.Convert.ToInt32( field );
+			return hash;
 		}
 
 		public static bool operator >( GuardianVersion version1, GuardianVersion version2 )

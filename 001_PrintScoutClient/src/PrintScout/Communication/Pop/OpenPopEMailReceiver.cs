@@ -40,7 +40,7 @@ namespace PrintScout.Communication.Pop
                 {
                     // Checked between steps so AbortReceive takes effect at the next step or
                     // message.
-                    if (this.abortReceive) return;
+                    if (this.abortReceive) { try { this.popClient.Disconnect(); } catch { } return; }
                     if (this.Authenticated)
                     {
                         this.popClient.Authenticate(this.UserName, this.Password);
@@ -55,7 +55,7 @@ namespace PrintScout.Communication.Pop
                 int messageCount;
                 try
                 {
-                    if (this.abortReceive) return;
+                    if (this.abortReceive) { try { this.popClient.Disconnect(); } catch { } return; }
                     messageCount = popClient.GetMessageCount();
                 }
                 catch (Exception ex)
@@ -68,8 +68,8 @@ namespace PrintScout.Communication.Pop
                 // POP3 message numbers start at 1.
                 for (int i = 1; i <= messageCount; i++)
                 {
-                    // Returning here skips the final Disconnect.
-                    if (this.abortReceive) return;
+                    // Leaving here still runs the final Disconnect.
+                    if (this.abortReceive) break;
 
                     OpenPOP.MIME.Header.MessageHeader header = null;
                     OpenPOP.MIME.Message message = null;
@@ -98,8 +98,8 @@ namespace PrintScout.Communication.Pop
                         }
 
                         string from = message.Headers.From.Address;
-                        // Only the first To recipient is kept.
-                        string to = message.Headers.To[0].Address;
+                        // Only the first To recipient is kept; a message without one (blind copy) gets "".
+                        string to = message.Headers.To.Count > 0 ? message.Headers.To[0].Address : "";
                         string subject = message.Headers.Subject;
                         string[] data = message.MessageBody.ToArray();
                         string raw = message.RawMessage;
