@@ -12,31 +12,31 @@ namespace PrintScout
         /// </summary>
         internal void Do()
         {
-            FormulaProcessor data = new FormulaProcessor();
+            FormulaProcessor processor = new FormulaProcessor();
             QueryResult r = new QueryResult(Guardian.Shared.Database.Get());
-            FormulaQuery dd = new FormulaQuery(Guardian.Shared.Database.Get());
-            List<FormulaQuery> ll = new List<FormulaQuery>();
+            FormulaQuery formulaQuery = new FormulaQuery(Guardian.Shared.Database.Get());
+            List<FormulaQuery> formulaQueries = new List<FormulaQuery>();
             ExpressionCalculator j = new ExpressionCalculator();
 
-            ll.Add(dd);
-            dd.Id = 1;
-            dd.IdQuery = 1;
-            dd.IdTemplate = 1;
-            dd.MarkedForDeletion = false;
-            dd.Question = "[Cont. Cor] + 300";
-            dd.Suffix = "C";
-            dd.FillZero = true;
-            dd.DecimalPlaces = 2;
-            dd.DataTypeName = "Count";
-            dd.Formula = "[Cont. Cor] + 300";
+            formulaQueries.Add(formulaQuery);
+            formulaQuery.Id = 1;
+            formulaQuery.IdQuery = 1;
+            formulaQuery.IdTemplate = 1;
+            formulaQuery.MarkedForDeletion = false;
+            formulaQuery.Question = "[Cont. Cor] + 300";
+            formulaQuery.Suffix = "C";
+            formulaQuery.FillZero = true;
+            formulaQuery.DecimalPlaces = 2;
+            formulaQuery.DataTypeName = "Count";
+            formulaQuery.Formula = "[Cont. Cor] + 300";
             List<QueryResult> rs = new List<QueryResult>();
 
-            List<FormulaProcessor.Variable> c = new List<FormulaProcessor.Variable>();
-            c.Add(new FormulaProcessor.Variable("Count. Cor", " 5.6 "));
+            List<FormulaProcessor.Variable> variables = new List<FormulaProcessor.Variable>();
+            variables.Add(new FormulaProcessor.Variable("Count. Cor", " 5.6 "));
 
             // The variable value " 5.6 " has padding spaces and the formula a trailing space, to
             // exercise their handling.
-            data.Process("[Count. Cor] + 8.2 ", c, null, 3, true);
+            processor.Process("[Count. Cor] + 8.2 ", variables, null, 3, true);
         }
     }
 }

@@ -576,8 +576,8 @@ namespace PrintScoutClient
                             {
                                 if (qh != null)
                                 {
-                                    string html = qh.Url.Replace("[IP]", equ.IpAddress);
-                                    string html2 = "";
+                                    string url = qh.Url.Replace("[IP]", equ.IpAddress);
+                                    string html = "";
                                     if (equ.IsUsb)
                                     {
                                         // For USB devices the access code is read from the device
@@ -585,32 +585,32 @@ namespace PrintScoutClient
                                         // of that equipment.
                                         if (string.IsNullOrEmpty(accessCode))
                                         {
-                                            html2 = htmlVerifier.ReadHtml(html);
-                                            string ms = "<tr><td>Code</td><td>";
-                                            int i = html2.IndexOf(ms);
+                                            html = htmlVerifier.ReadHtml(url);
+                                            string codeCell = "<tr><td>Code</td><td>";
+                                            int i = html.IndexOf(codeCell);
                                             if (i < 0)
                                             {
                                                 throw new Exception("AccessCode não encontrado.");
                                             }
-                                            html2 = html2.Substring(i + ms.Length);
-                                            i = html2.IndexOf("</td>");
+                                            html = html.Substring(i + codeCell.Length);
+                                            i = html.IndexOf("</td>");
                                             // Throws when there is no closing "</td>" after the
                                             // Code cell, and the whole equipment is then logged as
                                             // failed.
-                                            html2 = html2.Substring(0, i);
-                                            accessCode = UsbAccessCode.MakePassword(html2);
+                                            html = html.Substring(0, i);
+                                            accessCode = UsbAccessCode.MakePassword(html);
                                         }
-                                        html = html + "/?accesscode=" + accessCode;
+                                        url = url + "/?accesscode=" + accessCode;
                                     }
 
                                     // Each URL is fetched only once per equipment; queries that
                                     // share a page parse the cached HTML.
-                                    if (!htmls.TryGetValue(html, out html2))
+                                    if (!htmls.TryGetValue(url, out html))
                                     {
-                                        html2 = htmlVerifier.ReadHtml(html);
-                                        htmls.Add(html, html2);
+                                        html = htmlVerifier.ReadHtml(url);
+                                        htmls.Add(url, html);
                                     }
-                                    string s = htmlVerifier.Do(html2, html, new string[] { qh.InitialString1, qh.InitialString2, qh.InitialString3 }, qh.FinalString);
+                                    string s = htmlVerifier.Do(html, url, new string[] { qh.InitialString1, qh.InitialString2, qh.InitialString3 }, qh.FinalString);
                                     qres.Response = s;
                                     qres.Successfull = true;
                                 }
@@ -657,8 +657,8 @@ namespace PrintScoutClient
                                     // match the old ones.
                                     if (offlineEquipments.Remove(equ.Id))
                                     {
-                                        LastQueryResult lstest = new LastQueryResult(db);
-                                        lstest.DeleteAllOfEquipment(equ.Id);
+                                        LastQueryResult lastResults = new LastQueryResult(db);
+                                        lastResults.DeleteAllOfEquipment(equ.Id);
                                     }
                                 }
                                 // General counter results are always saved; other results only
@@ -708,19 +708,19 @@ namespace PrintScoutClient
                                             List<Dao> qs = new Query(db).Get("data_type_name = 'Status'", "id ASC");
                                             if (qs.Count > 0)
                                             {
-                                                Query ebb = (Query)qs[0];
-                                                QueryResult qresx = new QueryResult(db);
-                                                qresx.CreationDate = DateTime.Now;
-                                                qresx.IdEquipment = equ.Id;
-                                                qresx.IdQuery = ebb.Id;
-                                                qresx.Notes = "";
-                                                qresx.Response = "SnmpOff";
-                                                qresx.Successfull = true;
-                                                if (!lastQuRes.IsEqualLast(qresx))
+                                                Query statusQuery = (Query)qs[0];
+                                                QueryResult snmpOffResult = new QueryResult(db);
+                                                snmpOffResult.CreationDate = DateTime.Now;
+                                                snmpOffResult.IdEquipment = equ.Id;
+                                                snmpOffResult.IdQuery = statusQuery.Id;
+                                                snmpOffResult.Notes = "";
+                                                snmpOffResult.Response = "SnmpOff";
+                                                snmpOffResult.Successfull = true;
+                                                if (!lastQuRes.IsEqualLast(snmpOffResult))
                                                 {
-                                                    qresx.Save();
+                                                    snmpOffResult.Save();
                                                 }
-                                                queryResults.Add(qresx);
+                                                queryResults.Add(snmpOffResult);
                                                 qres.Delete();
                                                 queryResults.Remove(qres);
                                             }
@@ -743,8 +743,8 @@ namespace PrintScoutClient
                         {
                             // Formulas run after every direct query of the equipment, so they can
                             // use all of its successful responses.
-                            List<QueryResult> last = ProcessFormulas(formulas, queryResults);
-                            foreach (QueryResult qr in last)
+                            List<QueryResult> formulaResults = ProcessFormulas(formulas, queryResults);
+                            foreach (QueryResult qr in formulaResults)
                             {
                                 qr.IdEquipment = equ.Id;
                                 if (IsGeneralCounter(qr.IdQuery) || !lastQuRes.IsEqualLast(qr))

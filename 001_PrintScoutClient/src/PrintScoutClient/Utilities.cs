@@ -56,12 +56,12 @@ namespace PrintScoutClient
         {
             string name = Dns.GetHostName();
             IPAddress[] addresses = Dns.GetHostAddresses(name);
-            foreach (var a in addresses)
+            foreach (var address in addresses)
             {
-                if (a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
+                if (address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
                 {
-                    if (!a.ToString().Contains(":"))
-                        return a.ToString();
+                    if (!address.ToString().Contains(":"))
+                        return address.ToString();
                 }
             }
             throw new NotImplementedException("No IPv4 address was found");
@@ -232,10 +232,10 @@ namespace PrintScoutClient
             ToUTF8(bytes, 0, bytes.Length, buffer, 0);
 
 #pragma warning disable 612
-            ICryptoTransform c = rijndael.CreateEncryptor(buffer, iv);
+            ICryptoTransform encryptor = rijndael.CreateEncryptor(buffer, iv);
 #pragma warning restore 612
 
-            return c.TransformFinalBlock(data, 0, data.Length);
+            return encryptor.TransformFinalBlock(data, 0, data.Length);
         }
 
         /// <summary>
@@ -258,10 +258,10 @@ namespace PrintScoutClient
             ToUTF8(bytes, 0, bytes.Length, buffer, 0);
 
 #pragma warning disable 612
-            ICryptoTransform c = rijndael.CreateDecryptor(buffer, iv);
+            ICryptoTransform decryptor = rijndael.CreateDecryptor(buffer, iv);
 #pragma warning restore 612
 
-            return c.TransformFinalBlock(data, 0, data.Length);
+            return decryptor.TransformFinalBlock(data, 0, data.Length);
         }
 
         /// <summary>

@@ -151,8 +151,8 @@ namespace PrintScoutClient.Communication
         /// </summary>
         private void Send(List<Message> messages, bool throwExceptions)
         {
-            List<List<Message>> list;
-            List<string> text;
+            List<List<Message>> messagesBlocks;
+            List<string> packsIds;
             try
             {
                 Tracer.Do("webservice send 1");
@@ -162,7 +162,7 @@ namespace PrintScoutClient.Communication
                 this.ConfigureWebService();
 
                 Tracer.Do("webservice send 2");
-                List<byte[]> pacotes = this.packer.Pack2(messages, out list, out text);
+                List<byte[]> pacotes = this.packer.Pack2(messages, out messagesBlocks, out packsIds);
                 Tracer.Do("webservice send 3 - " + pacotes.Count.ToString() + " packages");
 
                 // All packages use the source token of the first message, which must be a
@@ -178,7 +178,7 @@ namespace PrintScoutClient.Communication
                     this.webService.SendToServer(source, package);
                     Tracer.Do("sent");
 
-                    this.OnSentSuccess(new SentSuccessEventArgs(list[i]));
+                    this.OnSentSuccess(new SentSuccessEventArgs(messagesBlocks[i]));
                 }
             }
             catch (Exception ex)

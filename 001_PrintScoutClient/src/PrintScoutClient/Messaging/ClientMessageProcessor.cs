@@ -456,23 +456,23 @@ namespace PrintScoutClient.Messaging
 		
 		private void ProcessSaveFormulaQuery(SaveFormulaQueryMessage saveQueryMessage)
 		{
-			FormulaQuery hq = (FormulaQuery)new FormulaQuery(database).GetById(saveQueryMessage.IdQuery);
-			if(hq == null)
+			FormulaQuery fq = (FormulaQuery)new FormulaQuery(database).GetById(saveQueryMessage.IdQuery);
+			if(fq == null)
 			{
-				hq = new FormulaQuery(database);
-				hq.Id = saveQueryMessage.IdQuery;
-				hq.IdQuery = saveQueryMessage.IdQuery;
+				fq = new FormulaQuery(database);
+				fq.Id = saveQueryMessage.IdQuery;
+				fq.IdQuery = saveQueryMessage.IdQuery;
 			}
-			hq.DecimalPlaces = saveQueryMessage.DecimalPlaces;
-			hq.FillZero = saveQueryMessage.FillZero;
-			hq.Formula = saveQueryMessage.Formula;
-			hq.Suffix = saveQueryMessage.Suffix;
-			hq.IdTemplate = saveQueryMessage.IdTemplate;
-			hq.GeneralCounter = saveQueryMessage.GeneralCounter;
-			hq.MarkedForDeletion = false;
-			hq.DataTypeName = saveQueryMessage.DataTypeName;
-			hq.Question = "";
-			hq.Save();
+			fq.DecimalPlaces = saveQueryMessage.DecimalPlaces;
+			fq.FillZero = saveQueryMessage.FillZero;
+			fq.Formula = saveQueryMessage.Formula;
+			fq.Suffix = saveQueryMessage.Suffix;
+			fq.IdTemplate = saveQueryMessage.IdTemplate;
+			fq.GeneralCounter = saveQueryMessage.GeneralCounter;
+			fq.MarkedForDeletion = false;
+			fq.DataTypeName = saveQueryMessage.DataTypeName;
+			fq.Question = "";
+			fq.Save();
 		}
 		
 		private void ProcessDeleteTemplate(DeleteTemplateMessage deleteTemplateMessage)
