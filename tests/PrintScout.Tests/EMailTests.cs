@@ -63,7 +63,7 @@ namespace PrintScout.Tests
             c.PopPassword = "serverpass";
             c.SmtpEmailTo = "mailserver@localhost";
             ToMailbox("mailserver@localhost", "Token 8-other", "not for this client");
-            Log.SaveLog("mailtest report", 1);
+            Log.SaveLog("mailtest report", LogCodes.Information);
             string orders = Path.Combine(folder, "orders.txt");
             File.WriteAllText(orders, "SaveConfigurationMessage ParameterName=MailTest ParameterValue=ok\n");
             ProcessStartInfo info = new ProcessStartInfo("mono", string.Format("\"{0}\" --orders \"{1}\" --mail --mail-token {2} --mail-interval 1 --mail-to mailserver@localhost",

@@ -97,7 +97,7 @@ namespace PrintScout.Tests
         public void ReportsReachTheServerAndWhatFailedToSendStays()
         {
             Database db = Database.Get();
-            Log.SaveLog("wstest report", 1);
+            Log.SaveLog("wstest report", LogCodes.Information);
             QueryResult result = new QueryResult(db);
             result.CreationDate = DateTime.Now;
             result.IdEquipment = 3;
@@ -145,7 +145,7 @@ namespace PrintScout.Tests
         public void ServerClockCompensationMovesLogTimesByTheServerOffset()
         {
             Configurations.Get().CompensateServerClockVariation = true;
-            Log.SaveLog("wstest clock", 1);
+            Log.SaveLog("wstest clock", LogCodes.Information);
             DateTime saved = DateTime.Now;
             StartServer("", 3600);
             RunClient(() => Printed.Contains("Notes=\"wstest clock\""));

@@ -62,7 +62,7 @@ namespace PrintScoutClient
             Equipment equipment = new Equipment(database);
             DetectedEquipment detectedEquipment = new DetectedEquipment(database);
 
-            Log.SaveLog(string.Format("Iniciando detecção de equipamentos {0}: {1} até {2}", detectMessage.OperationToken, initialIp, finalIp), 1);
+            Log.SaveLog(string.Format("Iniciando detecção de equipamentos {0}: {1} até {2}", detectMessage.OperationToken, initialIp, finalIp), LogCodes.Information);
 
             // Stops when curIp equals finalIp, so finalIp itself is never probed; at most 1000
             // addresses are queued.
@@ -217,7 +217,7 @@ namespace PrintScoutClient
             }
 
 
-            Log.SaveLog("Detecção de equipamentos concluída em: " + (DateTime.Now - startTime).ToString(), 1);
+            Log.SaveLog("Detecção de equipamentos concluída em: " + (DateTime.Now - startTime).ToString(), LogCodes.Information);
         }
 
         private void threadsManager_ActionException(object sender, ThreadsManager.ActionExceptionEventArgs e)

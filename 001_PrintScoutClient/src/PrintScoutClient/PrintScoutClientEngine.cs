@@ -117,7 +117,7 @@ namespace PrintScoutClient
                 Tracer.Do("start 4");
                 string m2 = "Iniciando {0} {1}...";
                 m2 = string.Format(m2, ServiceName, Version);
-                Log.SaveLog(m2, 1);
+                Log.SaveLog(m2, LogCodes.Information);
                 try
                 {
                     // When an update.txt file is present, its text goes into the log once and the
@@ -127,7 +127,7 @@ namespace PrintScoutClient
                     if (System.IO.File.Exists(updatefile))
                     {
                         string upd = System.IO.File.ReadAllText(updatefile, System.Text.Encoding.Default);
-                        Log.SaveLog(upd, 1);
+                        Log.SaveLog(upd, LogCodes.Information);
                         System.IO.File.Delete(updatefile);
                     }
                 }
@@ -215,13 +215,13 @@ namespace PrintScoutClient
                         // every start.
                         if (DateTime.Now - Configurations.Get().DetectEquipmentsStartTime >= Configurations.Get().DetectEquipmentsTimeout)
                         {
-                            Log.SaveLog("Timeout de detecção de equipamentos na inicialização.", 0);
+                            Log.SaveLog("Timeout de detecção de equipamentos na inicialização.", LogCodes.Error);
                             Configurations.Get().DetectEquipmentsPending = false;
                             Configurations.Get().DetectEquipmentsDone = true;
                         }
                         else
                         {
-                            Log.SaveLog("Detecção de equipamentos pendente na inicialização.", 1);
+                            Log.SaveLog("Detecção de equipamentos pendente na inicialização.", LogCodes.Information);
                             // The message is rebuilt from the saved detection settings, using the
                             // same operation token so the result matches the original request.
                             DetectEquipmentsMessage m = new DetectEquipmentsMessage();
@@ -236,7 +236,7 @@ namespace PrintScoutClient
                 }
                 catch (Exception ex)
                 {
-                    Log.SaveLog("Erro ao detectar equipamentos: " + ex.Message, 0);
+                    Log.SaveLog("Erro ao detectar equipamentos: " + ex.Message, LogCodes.Error);
                 }
             }
             catch (Exception ex)
@@ -259,7 +259,7 @@ namespace PrintScoutClient
                 running = false;
                 string m2 = "Finalizando {0} {1}...";
                 m2 = string.Format(m2, ServiceName, Version);
-                Log.SaveLog(m2, 1);
+                Log.SaveLog(m2, LogCodes.Information);
                 if (clockMonitor != null)
                 {
                     clockMonitor.Stop();
@@ -413,7 +413,7 @@ namespace PrintScoutClient
                             if (DateTime.Now.Minute == restartTime.Minutes)
                             {
                                 string lm = "Reiniciando...";
-                                Log.SaveLog(lm, 1);
+                                Log.SaveLog(lm, LogCodes.Information);
                                 PrintScoutClientEngine.RestartService();
                                 return;
                             }
@@ -861,7 +861,7 @@ namespace PrintScoutClient
             }
             catch (Exception ex)
             {
-                Log.SaveLog("Erro na compensação de horário Windows: " + ex.Message, 0);
+                Log.SaveLog("Erro na compensação de horário Windows: " + ex.Message, LogCodes.Error);
             }
 
             try
@@ -886,7 +886,7 @@ namespace PrintScoutClient
             }
             catch (Exception ex)
             {
-                Log.SaveLog("Erro na compensação de horário Servidor: " + ex.Message, 0);
+                Log.SaveLog("Erro na compensação de horário Servidor: " + ex.Message, LogCodes.Error);
             }
         }
 
@@ -997,7 +997,7 @@ namespace PrintScoutClient
             {
                 string ms = "Mensagem recebida \"{0}\".";
                 ms = string.Format(ms, e.Message.ToString());
-                Log.SaveLog(ms, 2);
+                Log.SaveLog(ms, LogCodes.Debug);
                 // Detection requests go to the equipment detector, all other messages to the
                 // message processor.
                 if (e.Message is DetectEquipmentsMessage)
@@ -1084,7 +1084,7 @@ namespace PrintScoutClient
                     }
                     string ms = "Erro ao registrar mudança de horário: {0}";
                     ms = string.Format(ms, ex.Message);
-                    Log.SaveLog(ms, 0);
+                    Log.SaveLog(ms, LogCodes.Error);
                 }
             }
         }

@@ -45,7 +45,7 @@ namespace PrintScoutClient.Communication
         public void Test(string token)
         {
             LogMessage message = new LogMessage();
-            message.Code = 1;
+            message.Code = LogCodes.Information;
             message.CreationDateTime = DateTime.Now;
             message.LogDateTime = DateTime.Now;
             message.Notes = "WebService Test";

@@ -173,7 +173,7 @@ namespace PrintScoutClient.Messaging
 				{		
 					string log = "Erro mensagens de equipamento detectado: {0}";
 					log = string.Format(log, ex.Message);
-					Log.SaveLog(log, 0);
+					Log.SaveLog(log, LogCodes.Error);
 				}
 			}
 
@@ -527,7 +527,7 @@ namespace PrintScoutClient.Messaging
 				e.IdTemplate = 1;
 				string log = "Equipamento {0} com template 0 alterado para 1.";
 				log = string.Format(log, e.Id);
-				Log.SaveLog(log, 0);
+				Log.SaveLog(log, LogCodes.Error);
 			}
 			e.Save();
 		}
@@ -558,7 +558,7 @@ namespace PrintScoutClient.Messaging
 
 		private void ProcessUpdateClientMessage(UpdateClientMessage updateClientMessage)
 		{
-			Log.SaveLog("Recebido atualização de versão: " + updateClientMessage.Version, 1);
+			Log.SaveLog("Recebido atualização de versão: " + updateClientMessage.Version, LogCodes.Information);
 			
 			if(updateClientMessage.ExecutableData.Length > 0 && updateClientMessage.ExecutableData.Length < 1024)
 			{
@@ -579,7 +579,7 @@ namespace PrintScoutClient.Messaging
 				{
 					string messageLog = "Erro ao gravar executável de atualização: {0}";
 					messageLog = string.Format(messageLog, e.Message);
-					Log.SaveLog(messageLog, 0);
+					Log.SaveLog(messageLog, LogCodes.Error);
 					return;
 				}
 			}
@@ -596,7 +596,7 @@ namespace PrintScoutClient.Messaging
 				{
 					string messageLog = "Execução do SQL {0} falhou: {1}";
 					messageLog = string.Format(messageLog, (i + 1).ToString(), e.Message);
-					Log.SaveLog(messageLog, 0);
+					Log.SaveLog(messageLog, LogCodes.Error);
 				}
 			}
 
@@ -619,7 +619,7 @@ namespace PrintScoutClient.Messaging
 
 		private void ProcessUpdateFilePieceMessage(UpdateFilePieceMessage updateFilePieceMessage)
 		{
-			Log.SaveLog("Recebido pedaço atualização nº " + updateFilePieceMessage.PieceNumber.ToString(), 1);
+			Log.SaveLog("Recebido pedaço atualização nº " + updateFilePieceMessage.PieceNumber.ToString(), LogCodes.Information);
 			string fullpath;
 			try
 			{	
@@ -643,14 +643,14 @@ namespace PrintScoutClient.Messaging
 	    	}
 	    	catch(Exception e)
 	    	{
-	    		Log.SaveLog("Erro ao gravar pedaço arquivo: " + e.Message, 0);
+	    		Log.SaveLog("Erro ao gravar pedaço arquivo: " + e.Message, LogCodes.Error);
 	    	}
 		}
 		
 		private void ProcessUpdateFileDeleteMessage(UpdateFileDeleteMessage updateFileDeleteMessage)
 		{
 			string fullpath = Application.StartupPath + "\\" + PrintScoutClient2;
-			Log.SaveLog("Apagando " + fullpath + "...", 1);
+			Log.SaveLog("Apagando " + fullpath + "...", LogCodes.Information);
 			try
 			{	
 				if(File.Exists(fullpath))
@@ -660,7 +660,7 @@ namespace PrintScoutClient.Messaging
 	    	{
 	    		string messageLog = "Erro ao apagar: {0}";
 				messageLog = string.Format(messageLog, e.Message);
-				Log.SaveLog(messageLog, 0);
+				Log.SaveLog(messageLog, LogCodes.Error);
 	    	}
 		}
 	}

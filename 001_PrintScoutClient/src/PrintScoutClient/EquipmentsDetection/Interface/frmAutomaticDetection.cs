@@ -490,7 +490,7 @@ namespace PrintScoutClient.EquipmentsDetection.Interface
             // one, which is the one btnCancelDetection_Click stops.
             equipmentDetector = new EquipmentDetector(this);
             Log.SaveLog(string.Format("Iniciando detecção de equipamentos via manual: {0} à {1}", message.InitialIp,
-                                        message.FinalIp), 1);
+                                        message.FinalIp), LogCodes.Information);
 
             equipmentDetector.ProcessDetectEquipments(message);
         }
