@@ -76,7 +76,7 @@ namespace PrintScout
         public string SmtpServer
         {
             get { return GetParameterValue("SmtpServer", "mail.vendor.example"); }
-            set { SetParameterValue("SmtpServer", Convert.ToString(value)); }
+            set { SetParameterValue("SmtpServer", value); }
         }
         public int SmtpPort
         {
@@ -87,7 +87,7 @@ namespace PrintScout
         {
             // Only the exact text "1" reads as true; any other stored text, including "true",
             // reads as false.
-            get { return Convert.ToString(GetParameterValue("SmtpRequiresAuthentication", "1")) == "1" ? true : false; }
+            get { return GetParameterValue("SmtpRequiresAuthentication", "1") == "1" ? true : false; }
             set { SetParameterValue("SmtpRequiresAuthentication", (value ? "1" : "0")); }
         }
         public string SmtpUserName
@@ -151,7 +151,7 @@ namespace PrintScout
         public string PopServer
         {
             get { return GetParameterValue("PopServer", "mail.vendor.example" ); }
-            set { SetParameterValue("PopServer", Convert.ToString(value)); }
+            set { SetParameterValue("PopServer", value); }
         }
         public int PopPort
         {
@@ -163,7 +163,7 @@ namespace PrintScout
             // This flag and the other "1"/"0" flags use their own text form, unlike the Compensate
             // and ForceCollect flags further down, which store "True"/"False".
             set { SetParameterValue("PopRequiresAuthentication", (value ? "1" : "0")); }
-            get { return Convert.ToString(GetParameterValue("PopRequiresAuthentication", "1")) == "1" ? true : false; }
+            get { return GetParameterValue("PopRequiresAuthentication", "1") == "1" ? true : false; }
         }
         public bool LogDebugMessages
         {
@@ -212,12 +212,12 @@ namespace PrintScout
         public bool PopRequiresAuthenticationDefault
         {
             set { SetParameterValue("PopRequiresAuthenticationDefault", (value ? "1" : "0")); }
-            get { return Convert.ToString(GetParameterValue("PopRequiresAuthenticationDefault", "1")) == "1" ? true : false; }
+            get { return GetParameterValue("PopRequiresAuthenticationDefault", "1") == "1" ? true : false; }
         }
         public string PopServerDefault
         {
             get { return GetParameterValue("PopServerDefault", "mail.vendor.example"); }
-            set { SetParameterValue("PopServerDefault", Convert.ToString(value)); }
+            set { SetParameterValue("PopServerDefault", value); }
         }
         public int PopPortDefault
         {
@@ -260,11 +260,11 @@ namespace PrintScout
         public string SmtpServerDefault
         {
             get { return GetParameterValue("SmtpServerDefault", "mail.vendor.example"); }
-            set { SetParameterValue("SmtpServerDefault", Convert.ToString(value)); }
+            set { SetParameterValue("SmtpServerDefault", value); }
         }
         public bool SmtpRequiresAuthenticationDefault
         {
-            get { return Convert.ToString(GetParameterValue("SmtpRequiresAuthenticationDefault", "1")) == "1" ? true : false; }
+            get { return GetParameterValue("SmtpRequiresAuthenticationDefault", "1") == "1" ? true : false; }
             set { SetParameterValue("SmtpRequiresAuthenticationDefault", (value ? "1" : "0")); }
         }
         public string SmtpUserNameDefault
@@ -325,12 +325,12 @@ namespace PrintScout
         }
         public bool UsingPopDefaultConfigurations
         {
-            get { return Convert.ToString(GetParameterValue("UsingPopDefaultConfigurations", "1")) == "1" ? true : false; }
+            get { return GetParameterValue("UsingPopDefaultConfigurations", "1") == "1" ? true : false; }
             set { SetParameterValue("UsingPopDefaultConfigurations", (value ? "1" : "0")); }
         }
         public bool UsingSmtpDefaultConfigurations
         {
-            get { return Convert.ToString(GetParameterValue("UsingSmtpDefaultConfigurations", "1")) == "1" ? true : false; }
+            get { return GetParameterValue("UsingSmtpDefaultConfigurations", "1") == "1" ? true : false; }
             set { SetParameterValue("UsingSmtpDefaultConfigurations", (value ? "1" : "0")); }
         }
         public int MaxPackSize

@@ -60,7 +60,7 @@ namespace PrintScoutClient
                     throw new Exception(string.Format("Variável não encontrada: [{0}]", name));
                 }
                 decimal value;
-                if (!decimal.TryParse(Convert.ToString(variable.Value).Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                if (!decimal.TryParse(variable.Value.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
                 {
                     throw new Exception(string.Format("Valor não numérico em [{0}]: {1}", name, variable.Value));
                 }

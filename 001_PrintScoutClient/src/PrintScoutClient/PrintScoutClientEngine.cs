@@ -807,7 +807,7 @@ namespace PrintScoutClient
             {
                 if (r.Successfull)
                 {
-                    string rr = Convert.ToString(r.Response).Trim();
+                    string rr = r.Response.Trim();
                     // Variables are keyed by the query data type name, so two queries with the
                     // same type give duplicate names.
                     vars.Add(new FormulaProcessor.Variable(qry.GetById(r.IdQuery).DataTypeName, rr));

@@ -279,11 +279,10 @@ namespace PrintScoutClient
                 int i = ip.IndexOf(":8082");
                 ip = ip.Remove(i);
             }
-            bool valida = System.Text.RegularExpressions.Regex.IsMatch(
+            return System.Text.RegularExpressions.Regex.IsMatch(
               ip,
               @"^[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}$"
             );
-            return valida;
         }
     }
 }

@@ -95,7 +95,7 @@ namespace PrintScoutClient
                     // that needs encrypting. Rows that already decrypt are never encrypted twice.
                     try
                     {
-                       string isCryptografted = packer.Decrypt (row[2].ToString());
+                       packer.Decrypt(row[2].ToString());
                     }
                     catch (Exception) {                        
                         string parameterName = row[1].ToString();

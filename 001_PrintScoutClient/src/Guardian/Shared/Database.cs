@@ -33,9 +33,7 @@ namespace Guardian.Shared
         public static Database Get(string directoryPath)
         {
             // Always opens printscout.sdf in the given folder, whatever the folder holds.
-            Database database =
-                new SQLServerCompactDatabase(directoryPath + "\\printscout.sdf", "DATABASE_PASSWORD_PLACEHOLDER");
-            return database;
+            return new SQLServerCompactDatabase(directoryPath + "\\printscout.sdf", "DATABASE_PASSWORD_PLACEHOLDER");
         }
         /// <summary>
         /// Call this before the first Get() to point the shared instance at another folder; calling

@@ -152,11 +152,11 @@ namespace Guardian.Shared
         public override IDbDataParameter GetParameter(IDbCommand command, string name, string value)
         {
             SqlCeParameter parameter = (SqlCeParameter)command.CreateParameter();
-            parameter.ParameterName = Convert.ToString(name);
+            parameter.ParameterName = name;
             if (value == null)
                 parameter.Value = DBNull.Value;
             else
-                parameter.Value = Convert.ToString(value);
+                parameter.Value = value;
 
             return parameter;
         }
@@ -171,7 +171,7 @@ namespace Guardian.Shared
             if (value == DateTime.MinValue)
                 value = new DateTime(2000, 1, 1);
 
-            parameter.ParameterName = Convert.ToString(name);
+            parameter.ParameterName = name;
             parameter.SqlDbType = SqlDbType.DateTime;
             parameter.Value = value;
             return parameter;

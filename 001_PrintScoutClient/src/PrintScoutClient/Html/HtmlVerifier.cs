@@ -58,11 +58,7 @@ namespace PrintScoutClient.Html
             }
 
             // Only one leading and one trailing CR/LF run is trimmed; spaces and tabs are kept.
-            string val = temp.Substring(0, indexFinal);
-            string val2 = val.TrimStart('\r');
-            string val3 = val2.TrimStart('\n');
-            string val4 = val3.TrimEnd('\r');
-            return val4.TrimEnd('\n');
+            return temp.Substring(0, indexFinal).TrimStart('\r').TrimStart('\n').TrimEnd('\r').TrimEnd('\n');
         }
 
         /// <summary>

@@ -77,11 +77,9 @@ namespace PrintScoutClient.Messaging
 			Token token = new Token(Configurations.Get().Token);
 			Tracer.Do("get resp 1");
 
-			SiteInformationMessage siteInformationMessage;
 			try
 			{
-				siteInformationMessage = MakeSiteInformationMessage();
-				messages.Add(siteInformationMessage);
+				messages.Add(MakeSiteInformationMessage());
 				Tracer.Do("get resp 2");
 			}
 			catch(Exception ex)

@@ -426,22 +426,21 @@ namespace PrintScoutClient.EquipmentsDetection.Interface
         /// </summary>
         public string GridVerifyRegistration(DataGridView dgvEquipmentsFound, int index, bool add, string name, string ip)
         {
-            var returnMessage = string.Empty;
             foreach (DataGridViewRow dgvLine in dgvEquipmentsFound.Rows)
             {
                 var namePrinter = dgvLine.Cells["printer"].Value.ToString();
                 if (name.ToLower() == namePrinter.ToLower() && (add || index != dgvLine.Index))
                 {
-                    return returnMessage = "Já existe um equipamento chamado " + name;
+                    return "Já existe um equipamento chamado " + name;
                 }
 
                 var ipPrinter = dgvLine.Cells["ip"].Value.ToString();
                 if (ip == ipPrinter && (add || index != dgvLine.Index))
                 {
-                    return returnMessage = "Já existe um equipamento com o endereço de IP " + ip;
+                    return "Já existe um equipamento com o endereço de IP " + ip;
                 }
             }
-            return returnMessage;
+            return string.Empty;
         }
         #endregion
 
