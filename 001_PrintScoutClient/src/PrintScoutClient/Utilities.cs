@@ -199,9 +199,7 @@ namespace PrintScoutClient
             {
                 if (code.Length % 2 == 0)
                 {
-#pragma warning disable 612
                     int index = random.Next(characters.Length);
-#pragma warning restore 612
                     return GetPasswordCode(code + characters[index], length);
                 }
                 else
@@ -222,18 +220,12 @@ namespace PrintScoutClient
         {
             /* Computes MD5 processing of the encryption key */
             key = GetMD5(key);
-#pragma warning disable 612
             byte[] bytes = Encoding.Unicode.GetBytes(key);
-#pragma warning restore 612
 
-#pragma warning disable 612
             byte[] buffer = new byte[rijndael.BlockSize / 8];
-#pragma warning restore 612
             ToUTF8(bytes, 0, bytes.Length, buffer, 0);
 
-#pragma warning disable 612
             ICryptoTransform encryptor = rijndael.CreateEncryptor(buffer, iv);
-#pragma warning restore 612
 
             return encryptor.TransformFinalBlock(data, 0, data.Length);
         }
@@ -248,18 +240,12 @@ namespace PrintScoutClient
         {
             /* Computes MD5 processing of the encryption key */
             key = GetMD5(key);
-#pragma warning disable 612
             byte[] bytes = Encoding.Unicode.GetBytes(key);
-#pragma warning restore 612
 
-#pragma warning disable 612
             byte[] buffer = new byte[rijndael.BlockSize / 8];
-#pragma warning restore 612
             ToUTF8(bytes, 0, bytes.Length, buffer, 0);
 
-#pragma warning disable 612
             ICryptoTransform decryptor = rijndael.CreateDecryptor(buffer, iv);
-#pragma warning restore 612
 
             return decryptor.TransformFinalBlock(data, 0, data.Length);
         }
